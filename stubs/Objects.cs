@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -75,6 +76,8 @@ namespace UnityEngine
             component = GetComponent<T>();
             return component != null;
         }
+
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         public T AddComponent<T>() where T : Component, new() => (T)AddComponent(typeof(T));
 
