@@ -31,11 +31,9 @@ namespace UnityEngine.AI
         {
             hit = default;
             float best = float.MaxValue;
-            foreach (var (center, size) in areas)
+            foreach (var area in areas)
             {
-                Vector3 half = size * 0.5f;
-                var p = new Vector3(Mathf.Clamp(sourcePosition.x, center.x - half.x, center.x + half.x), center.y + half.y,
-                    Mathf.Clamp(sourcePosition.z, center.z - half.z, center.z + half.z));
+                Vector3 p = Clamp(area, sourcePosition);
                 float d = Vector3.Distance(p, sourcePosition);
                 if (d < best)
                 {
@@ -45,6 +43,18 @@ namespace UnityEngine.AI
             }
             return best <= maxDistance;
         }
+
+        /// <summary>The point of the area's top face nearest to the position.</summary>
+        internal static Vector3 Clamp((Vector3 center, Vector3 size) area, Vector3 position)
+        {
+            Vector3 half = area.size * 0.5f;
+            return new Vector3(Mathf.Clamp(position.x, area.center.x - half.x, area.center.x + half.x), area.center.y + half.y,
+                Mathf.Clamp(position.z, area.center.z - half.z, area.center.z + half.z));
+        }
+
+        /// <summary>Whether the position lies on the area; areas are not joined, so an agent stays on its own.</summary>
+        internal static bool On((Vector3 center, Vector3 size) area, Vector3 position) =>
+            Vector3.Distance(Clamp(area, position), position) <= OnMesh;
 
         /// <summary>A complete straight path when both ends lie on the mesh, else false.</summary>
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
@@ -68,11 +78,18 @@ namespace UnityEngine.AI
         public float remainingDistance => path ? Vector3.Distance(transform.position, destination) : 0f;
         public Vector3 velocity => moved;
 
-        /// <summary>Heads for the nearest walkable point to the target.</summary>
+        /// <summary>Heads for the nearest point to the target on the area it stands on (else on any area).</summary>
         public bool SetDestination(Vector3 target)
         {
-            if (!NavMesh.SamplePosition(target, out NavMeshHit hit, float.MaxValue, NavMesh.AllAreas)) return false;
-            destination = hit.position;
+            foreach (var area in NavMesh.areas)
+                if (NavMesh.On(area, transform.position))
+                    return Head(NavMesh.Clamp(area, target));
+            return NavMesh.SamplePosition(target, out NavMeshHit hit, float.MaxValue, NavMesh.AllAreas) && Head(hit.position);
+        }
+
+        bool Head(Vector3 point)
+        {
+            destination = point;
             path = true;
             return true;
         }

@@ -1,0 +1,44 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test starts the start command's scene afresh and plays it through the command runner.</summary>
+public abstract class SceneTest
+{
+    protected readonly StringWriter output = new StringWriter();
+    protected readonly CommandRunner runner;
+
+    protected SceneTest() => runner = new CommandRunner(output);
+
+    protected string Run(params string[] commands)
+    {
+        int start = output.GetStringBuilder().Length;
+        foreach (string command in commands) runner.Run(command);
+        return output.ToString().Substring(start);
+    }
+
+    protected static GameObject Find(string name) => Engine.Objects.FirstOrDefault(go => go.name == name);
+    protected static T Get<T>(string name) => Find(name).GetComponent<T>();
+    protected static Transform Player => Find("Player").transform;
+
+    protected static T Field<T>(object target, string name) =>
+        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+
+    protected static void SetField(object target, string name, object value) =>
+        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+
+    protected static void Call(object target, string method) =>
+        target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, null);
+
+    /// <summary>Runs frames until the condition holds, for at most that much game time; returns the time it took.</summary>
+    protected static float Until(System.Func<bool> condition, float seconds)
+    {
+        float start = Time.time;
+        while (!condition() && Time.time - start < seconds) Engine.Frame(CommandRunner.FrameTime);
+        return Time.time - start;
+    }
+}
