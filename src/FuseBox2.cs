@@ -74,12 +74,12 @@ public class FuseBox2 : MonoBehaviour
         currentFuse = fuse;
         currentFuseRb = fuse.GetComponent<Rigidbody>();
 
-        // Without an insert point the fuse stays non-kinematic, so the next Update counts it as
-        // removed at once.
+        // The fuse is held kinematically whether or not it snaps, so Update does not count it as
+        // removed.
+        currentFuseRb.isKinematic = true;
         if (insertPoint != null)
         {
             // Snap to position and rotation
-            currentFuseRb.isKinematic = true;
             fuse.transform.position = insertPoint.position;
             fuse.transform.rotation = insertPoint.rotation;
         }

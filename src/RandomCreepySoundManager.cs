@@ -39,9 +39,11 @@ public class RandomCreepySoundManager : MonoBehaviour
         if (creepySounds.Length == 0) return;
 
         AudioClip clip = creepySounds[Random.Range(0, creepySounds.Length)];
-        // Distance is picked between minDistance and maxDistance, but flattening y below can pull
-        // the point closer than minDistance.
-        Vector3 spawnPoint = player.position + Random.onUnitSphere * Random.Range(minDistance, maxDistance);
+        // The direction is flattened before it is scaled, so the point lies minDistance to
+        // maxDistance from the player.
+        Vector3 direction = Random.onUnitSphere;
+        direction.y = 0f;
+        Vector3 spawnPoint = player.position + direction.normalized * Random.Range(minDistance, maxDistance);
         spawnPoint.y = player.position.y; // Keep sound at player's height
 
         GameObject soundObject = new GameObject("CreepySound");

@@ -88,9 +88,7 @@ public abstract class ScreenEffectSource : MonoBehaviour
             rampTimer += Time.deltaTime;
             float ratio = Mathf.Clamp01(rampTimer / Mathf.Max(rampDownTime, 0.01f));
             float curveValue = rampDownCurve.Evaluate(ratio);
-            // This multiplies the previous intensity again each frame, so the fade compounds and
-            // goes faster than the curve alone.
-            currentIntensity = curveValue * currentIntensity;
+            currentIntensity = curveValue * targetIntensity;
         }
         else
         {

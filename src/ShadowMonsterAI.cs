@@ -136,6 +136,11 @@ public class ShadowMonsterAI : MonoBehaviour
             return;
         }
 
+        if (hauntTimer <= 0f)
+        {
+            hauntTimer = Random.Range(hauntMinDelay, hauntMaxDelay);
+            TryHauntPlayer();
+        }
     }
 
     void EnterWander()
@@ -209,6 +214,7 @@ public class ShadowMonsterAI : MonoBehaviour
     void StartChase()
     {
         currentState = State.Chase;
+        loseSightTimer = 0f;
         // The agent stays stopped through the turn-to-face phase in UpdateChase and is only
         // released after the random delay.
         agent.isStopped = true; 

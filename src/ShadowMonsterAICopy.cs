@@ -135,6 +135,11 @@ public class ShadowMonsterAICopy : MonoBehaviour
             EnterWatch();
         else if (CanHearPlayer() && !isListening)
             EnterListen();
+        else if (hauntTimer <= 0f)
+        {
+            hauntTimer = Random.Range(hauntMinDelay, hauntMaxDelay);
+            TryHauntPlayer();
+        }
 
     }
 
@@ -259,6 +264,7 @@ public class ShadowMonsterAICopy : MonoBehaviour
     private void StartChase()
     {
         currentState = State.Chase;
+        loseSightTimer = 0f;
         // The agent stays stopped for a short wind-up in UpdateChase before moving.
         agent.isStopped = true;
         stateTimer = 0f;
