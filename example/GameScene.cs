@@ -122,14 +122,14 @@ public static class GameScene
         fallingScare.scareAudioSource = Source(fallingScare.gameObject, "scare_sting", 2f);
         fallingScare.propRB = Prop("FallingLamp", new Vector3(6, 4, -6));
         fallingScare.objectAudioSource = fallingScare.propRB.GetComponent<AudioSource>();
-        (fallingScare.impactShakeSource, fallingScare.loopShakeSource, fallingScare.loopBlurSource) = ScareEffects("Lamp", fallingScare.transform.position);
+        (fallingScare.impactShakeSource, fallingScare.loopShakeSource, fallingScare.loopBlurSource) = ScareEffects("Lamp", fallingScare.transform.position, fallingScare.propRB.position);
 
         // ----- Monster spawn, south-west (jobs 15, 21) -----
         var spawnScare = Box("SpawnScareTrigger", new Vector3(-4.24f, 1.5f, -4.24f), new Vector3(2, 3, 2), true).AddComponent<MonsterSpawnTrigger>();
         spawnScare.scareAudioSource = Source(spawnScare.gameObject, "scare_sting", 2f);
         spawnScare.propRB = Prop("FallingShelf", new Vector3(-6, 4, -6));
         spawnScare.objectAudioSource = spawnScare.propRB.GetComponent<AudioSource>();
-        (spawnScare.impactShakeSource, spawnScare.loopShakeSource, spawnScare.loopBlurSource) = ScareEffects("Shelf", spawnScare.transform.position);
+        (spawnScare.impactShakeSource, spawnScare.loopShakeSource, spawnScare.loopBlurSource) = ScareEffects("Shelf", spawnScare.transform.position, spawnScare.propRB.position);
         spawnScare.monsterSpawnPosition = Obj("MonsterSpawnPoint", new Vector3(-13, 0, -13)).transform;
         spawnScare.monster = Monster<ShadowMonsterAICopy>("ListeningMonster", Vector3.zero, player.transform).gameObject;
         Engine.MakePrefab(spawnScare.monster);
@@ -232,11 +232,16 @@ public static class GameScene
         return rb;
     }
 
-    /// <summary>An impact shake that ramps down, a lighter looping shake and a looping blur.</summary>
-    static (ScreenEffectSource, ScreenEffectSource, ScreenEffectSource) ScareEffects(string name, Vector3 position)
+    /// <summary>
+    /// An impact shake at the prop that ramps down, a lighter looping shake and a looping blur at the trigger.
+    /// A source that ramps down reports its ramp from the scene's start on, so the impact's reach stops
+    /// short of the start position.
+    /// </summary>
+    static (ScreenEffectSource, ScreenEffectSource, ScreenEffectSource) ScareEffects(string name, Vector3 position, Vector3 prop)
     {
-        var impact = Effect<CameraShakeSource>(name + "ImpactShake", position);
+        var impact = Effect<CameraShakeSource>(name + "ImpactShake", prop);
         impact.rampDown = true;
+        impact.maxDistance = 6f;
         var loop = Effect<CameraShakeSource>(name + "LoopShake", position);
         loop.magnitude = 0.2f;
         var blur = Effect<MotionBlurSource>(name + "Blur", position);

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Rendering;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,11 +26,17 @@ public abstract class SceneTest
     protected static T Get<T>(string name) => Find(name).GetComponent<T>();
     protected static Transform Player => Find("Player").transform;
 
-    protected static T Field<T>(object target, string name) =>
-        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+    protected static ClampedFloatParameter Intensity<T>() where T : VolumeComponent =>
+        (ClampedFloatParameter)typeof(T).GetField("intensity").GetValue(Get<Volume>("Global Volume").profile.components.OfType<T>().Single());
 
-    protected static void SetField(object target, string name, object value) =>
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    static FieldInfo FieldInfo(object target, string name)
+    {
+        for (System.Type t = target.GetType(); ; t = t.BaseType)
+            if (t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) is FieldInfo field) return field;
+    }
+
+    protected static T Field<T>(object target, string name) => (T)FieldInfo(target, name).GetValue(target);
+    protected static void SetField(object target, string name, object value) => FieldInfo(target, name).SetValue(target, value);
 
     protected static void Call(object target, string method) =>
         target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, null);

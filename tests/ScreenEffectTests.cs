@@ -6,7 +6,7 @@ using Xunit;
 
 public class ScreenEffectTests : SceneTest
 {
-    static ClampedFloatParameter Chroma => Get<Volume>("Global Volume").profile.components.OfType<ChromaticAberration>().Single().intensity;
+    static ClampedFloatParameter Chroma => Intensity<ChromaticAberration>();
 
     [Fact]
     public void RampDownFollowsItsCurve()
