@@ -13,4 +13,20 @@ public class FuseTests : SceneTest
         Assert.True(Find("FuseLights").activeSelf);
         Assert.False(Find("EmergencyLights").activeSelf);
     }
+
+    [Fact]
+    public void AWrongFuseIsNeitherTakenNorConsumed()
+    {
+        Find("SpareFuse").transform.position = Find("FuseBox").transform.position;
+        Get<Fuse2>("Fuse2").fuseId = "Other";
+        Find("Fuse2").transform.position = Find("FuseBox2").transform.position;
+        string seen = Run("wait 1");
+        Assert.DoesNotContain("log:", seen);
+        Assert.NotNull(Find("SpareFuse"));
+        Assert.True(Find("Door").activeSelf);
+        Assert.False(Find("PluggedFuse").activeSelf);
+        Assert.False(Get<Rigidbody>("Fuse2").isKinematic);
+        Assert.False(Find("FuseLights").activeSelf);
+        Assert.True(Find("EmergencyLights").activeSelf);
+    }
 }

@@ -30,6 +30,10 @@ public class JobTests : SceneTest
         Assert.Equal(PlayerMovement.State.climbing, movement.state);
         Assert.False(Get<Rigidbody>("Player").useGravity);
         Assert.True(Player.position.y > 2.5f);
+
+        Run("hold W 6");
+        Assert.Equal(PlayerMovement.State.walking, movement.state);
+        Assert.True(Get<Rigidbody>("Player").useGravity);
     }
 
     [Fact]
@@ -49,7 +53,7 @@ public class JobTests : SceneTest
         Assert.Contains("crosshair +", Run("click 1", "wait 0.1"));
         Assert.True(crate.useGravity);
         Run("click 1", "look 0 20", "wait 0.5", "click 0", "wait 0.1");
-        Assert.True(crate.linearVelocity.z > 10f);
+        Assert.Equal(15f, crate.linearVelocity.z, 1);
     }
 
     [Fact]
