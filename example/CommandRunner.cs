@@ -82,7 +82,7 @@ public class CommandRunner
             ? value : throw new CommandError("bad number '" + text + "'");
 
     static KeyCode[] Keys(string text) => text.Split('+').Select(name =>
-        Enum.TryParse(name, true, out KeyCode key) && key != KeyCode.None && !int.TryParse(name, out _)
+        Enum.TryParse(name, true, out KeyCode key) && !int.TryParse(name, out _)
             ? key : throw new CommandError("unknown key '" + name + "'")).ToArray();
 
     /// <summary>Holds the keys for that much game time, then a frame with them released.</summary>

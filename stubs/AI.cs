@@ -10,7 +10,7 @@ namespace UnityEngine.AI
         public Vector3 position;
     }
 
-    public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
+    public enum NavMeshPathStatus { PathComplete, PathInvalid }
 
     public class NavMeshPath
     {

@@ -9,9 +9,9 @@ namespace UnityEngine
 {
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
-    public enum RotationDriveMode { XYAndZ, Slerp }
+    public enum RotationDriveMode { Slerp }
 
     public struct LayerMask
     {
