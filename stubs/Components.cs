@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): audio, lights and cameras as the game's scripts use
 // them. A clip is a blank placeholder with a name and a length; nothing is heard, each sound is told
-// to the host as it starts.
+// to the host as it starts. Also the stand-ins for TextMeshPro's text (TMPro) and for the procedural
+// mimic asset (MimicSpace).
 namespace UnityEngine
 {
     public class AudioClip : Object
