@@ -1,6 +1,5 @@
 using System.Linq;
 using MimicSpace;
-using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Rendering.Universal;
