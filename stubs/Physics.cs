@@ -242,12 +242,11 @@ namespace UnityEngine
 
         // ----- Queries -----
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = ~0, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Cast(origin, 0f, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) =>
+            Cast(origin, 0f, direction, out _, maxDistance, ~0, QueryTriggerInteraction.UseGlobal);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance,
-            int layerMask = ~0, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+            int layerMask, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             Cast(origin, 0f, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask,
