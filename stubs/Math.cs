@@ -102,13 +102,12 @@ namespace UnityEngine
 
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        /// <summary>Faces forward with up kept as near Vector3.up as it can be.</summary>
+        public static Quaternion LookRotation(Vector3 forward)
         {
             Vector3 f = forward.normalized;
             if (f.sqrMagnitude < 1e-10f) return identity;
-            Vector3 r = Vector3.Cross(upwards, f).normalized;
+            Vector3 r = Vector3.Cross(Vector3.up, f).normalized;
             if (r.sqrMagnitude < 1e-10f) r = Vector3.Cross(Vector3.forward, f).normalized;
             Vector3 u = Vector3.Cross(f, r);
             // Rotation matrix with columns r, u, f, turned into a quaternion.

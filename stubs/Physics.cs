@@ -29,7 +29,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point, normal;
-        public float distance;
         public Collider collider;
         public Transform transform => collider?.transform;
     }
@@ -293,7 +292,7 @@ namespace UnityEngine
                 best = enter;
                 found = true;
                 Vector3 normal = Rigidbody.Axis(enterAxis, -MathF.Sign(Rigidbody.Get(dir, enterAxis)));
-                hit = new RaycastHit { distance = enter, normal = normal, point = origin + dir * enter - normal * radius, collider = box };
+                hit = new RaycastHit { normal = normal, point = origin + dir * enter - normal * radius, collider = box };
             }
             return found;
         }
