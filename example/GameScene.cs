@@ -33,7 +33,7 @@ public static class GameScene
         var body = player.AddComponent<Rigidbody>();
         body.mass = 3f;
         GameObject orientation = Obj("Orientation", Vector3.zero, player.transform);
-        GameObject cameraObject = Obj("Main Camera", new Vector3(0, 0.75f, 0), player.transform);
+        GameObject cameraObject = Obj("Main Camera", new Vector3(0, 1.75f, 0), player.transform);
         cameraObject.tag = "MainCamera";
         var camera = cameraObject.AddComponent<Camera>();
 
@@ -234,14 +234,11 @@ public static class GameScene
 
     /// <summary>
     /// An impact shake at the prop that ramps down, a lighter looping shake and a looping blur at the trigger.
-    /// A source that ramps down reports its ramp from the scene's start on, so the impact's reach stops
-    /// short of the start position.
     /// </summary>
     static (ScreenEffectSource, ScreenEffectSource, ScreenEffectSource) ScareEffects(string name, Vector3 position, Vector3 prop)
     {
         var impact = Effect<CameraShakeSource>(name + "ImpactShake", prop);
         impact.rampDown = true;
-        impact.maxDistance = 6f;
         var loop = Effect<CameraShakeSource>(name + "LoopShake", position);
         loop.magnitude = 0.2f;
         var blur = Effect<MotionBlurSource>(name + "Blur", position);

@@ -88,7 +88,8 @@ public abstract class ScreenEffectSource : MonoBehaviour
             rampTimer += Time.deltaTime;
             float ratio = Mathf.Clamp01(rampTimer / Mathf.Max(rampDownTime, 0.01f));
             float curveValue = rampDownCurve.Evaluate(ratio);
-            currentIntensity = curveValue * targetIntensity;
+            // Never above where it stood, so a source that was never played stays at zero.
+            currentIntensity = Mathf.Min(currentIntensity, curveValue * targetIntensity);
         }
         else
         {

@@ -9,11 +9,14 @@ public class ScreenEffectTests : SceneTest
     static ClampedFloatParameter Chroma => Intensity<ChromaticAberration>();
     static Vector3 Eye => Find("Main Camera").transform.position;
 
-    public ScreenEffectTests() => Run("wait 1"); // until the camera stops shaking from the ramp-down sources at the start
-
     [Fact]
     public void RampDownFollowsItsCurve()
     {
+        var impact = Get<CameraShakeSource>("LampImpactShake");
+        Assert.True(Vector3.Distance(impact.transform.position, Eye) < impact.maxDistance);
+        Run("wait 0.2");
+        Assert.Empty(Field<System.Collections.IDictionary>(Get<ScreenEffectManager>("ScreenEffects"), "shakeSources")); // never played, so nothing to ramp down
+
         var glitch = Get<ChromaticAberrationSource>("Glitch");
         float target = Chroma.value;
         Assert.True(target > 0.4f);
