@@ -74,7 +74,7 @@ public class JobTests : SceneTest
     public void Job06_DeathAndRestart()
     {
         Get<ShadowMonsterAI>("ShadowMonster").watchToFleeChance = 0f;
-        Run("look 180 0", "hold W+LeftShift 6");
+        Run("look 180 0", "hold W+LeftShift 9");
         Until(() => Find("Menu").activeSelf, 20f);
         Assert.Contains("counter \"0/2\" | menu \"You died.\" shown | cursor None", Run("wait 0.1"));
         Assert.Null(Find("ShadowMonster"));
@@ -101,7 +101,10 @@ public class JobTests : SceneTest
     public void Job08_FusePowersTheLights()
     {
         Run("look -45 -20", "click 1", "hold W 2");
-        Assert.Contains("Lights ON", Run("click 1", "wait 0.2"));
+        Assert.DoesNotContain("sound FuseNeon", output.ToString()); // its light starts hidden, so it doesn't buzz yet
+        string seen = Run("click 1", "wait 0.2");
+        Assert.Contains("Lights ON", seen);
+        Assert.True(seen.IndexOf("shown FuseLights") < seen.IndexOf("sound FuseNeon: neon_buzz"));
         Assert.True(Find("FuseLights").activeSelf);
         Assert.False(Find("EmergencyLights").activeSelf);
         Assert.True(Get<Rigidbody>("Fuse2").isKinematic);
@@ -245,7 +248,7 @@ public class JobTests : SceneTest
     [Fact]
     public void Job21_ListeningMonster()
     {
-        string seen = Run("look -135 0", "hold W+LeftShift 2.5");
+        string seen = Run("look -135 0", "hold W+LeftShift 3");
         Assert.True(seen.IndexOf("sound ListeningMonster(Clone): monster_notice") < seen.IndexOf("sound ListeningMonster(Clone): growl_"));
         Assert.Equal(ShadowMonsterAICopy.State.Chase, Get<ShadowMonsterAICopy>("ListeningMonster(Clone)").currentState);
     }
