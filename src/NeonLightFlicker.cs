@@ -115,6 +115,8 @@ public class NeonLightFlicker : MonoBehaviour
             {
                 neonLight.intensity = normalIntensity;
                 flickering = false;
+                // Back at full brightness, so a buzz paused on the last frame plays again.
+                if (buzzSource != null) buzzSource.UnPause();
 
                 flickerInterval = Random.Range(minFlickerInterval, maxFlickerInterval);
                 timer = 0f;

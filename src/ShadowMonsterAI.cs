@@ -119,9 +119,10 @@ public class ShadowMonsterAI : MonoBehaviour
         agent.speed = wanderSpeed;
 
         wanderTimer += Time.deltaTime;
-        // A new wander target is also picked as soon as the agent has no path or is within 0.5 m
-        // of the old one, so it never stands idle for the rest of an interval.
-        if (wanderTimer >= wanderInterval || !agent.hasPath || agent.remainingDistance < 0.5f)
+        // A new wander target is also picked as soon as the agent has no path (and none is being
+        // computed) or is within 0.5 m of the old one, so it never stands idle for the rest of an
+        // interval.
+        if (wanderTimer >= wanderInterval || (!agent.hasPath && !agent.pathPending) || agent.remainingDistance < 0.5f)
         {
             wanderTimer = 0f;
             // Passing -1 as the area mask lets RandomNavSphere sample every NavMesh area.
@@ -301,6 +302,7 @@ public class ShadowMonsterAI : MonoBehaviour
     // ----- Vision & Hearing -----
     bool IsPlayerInLineOfSight()
     {
+        if (player == null) return false;
         Vector3 eye = transform.position + Vector3.up * monsterEyeHeight;
         Vector3 target = player.position + Vector3.up * playerEyeHeight;
         Vector3 toTarget = target - eye;

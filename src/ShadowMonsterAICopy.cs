@@ -121,9 +121,9 @@ public class ShadowMonsterAICopy : MonoBehaviour
         agent.speed = wanderSpeed;
 
         wanderTimer += Time.deltaTime;
-        // A new target is picked on the interval, when there is no path, or when the monster is
-        // nearly there, so it never stands idle.
-        if (wanderTimer >= wanderInterval || !agent.hasPath || agent.remainingDistance < 0.5f)
+        // A new target is picked on the interval, when there is no path and none is being
+        // computed, or when the monster is nearly there, so it never stands idle.
+        if (wanderTimer >= wanderInterval || (!agent.hasPath && !agent.pathPending) || agent.remainingDistance < 0.5f)
         {
             wanderTimer = 0f;
             Vector3 destination = RandomNavSphere(transform.position, wanderRadius, -1);
@@ -190,6 +190,7 @@ public class ShadowMonsterAICopy : MonoBehaviour
             if (hearTimer >= hearTime)
             {
                 isListening = false;
+                footstepsSource.volume = footstepVolumeChase;
                 StartChase();
             }
 
