@@ -125,8 +125,7 @@ public class ShadowMonsterAI : MonoBehaviour
         if (wanderTimer >= wanderInterval || (!agent.hasPath && !agent.pathPending) || agent.remainingDistance < 0.5f)
         {
             wanderTimer = 0f;
-            // Passing -1 as the area mask lets RandomNavSphere sample every NavMesh area.
-            Vector3 p = RandomNavSphere(transform.position, wanderRadius, -1);
+            Vector3 p = RandomNavSphere(transform.position, wanderRadius, NavMesh.AllAreas);
             agent.isStopped = false;
             agent.SetDestination(p);
         }
@@ -447,9 +446,9 @@ public class ShadowMonsterAI : MonoBehaviour
     }
 
     // ----- Utility funcs -----
-    public static Vector3 RandomNavSphere(Vector3 origin, float dist, int layermask)
+    public static Vector3 RandomNavSphere(Vector3 origin, float dist, int areaMask)
     {
-        if (NavMesh.SamplePosition(Random.insideUnitSphere * dist + origin, out NavMeshHit nm, dist, layermask))
+        if (NavMesh.SamplePosition(Random.insideUnitSphere * dist + origin, out NavMeshHit nm, dist, areaMask))
             return nm.position;
         // If no NavMesh is found within dist of the sample point, the origin is returned
         // unchanged; callers may get their own position back.

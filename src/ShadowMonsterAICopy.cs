@@ -126,7 +126,7 @@ public class ShadowMonsterAICopy : MonoBehaviour
         if (wanderTimer >= wanderInterval || (!agent.hasPath && !agent.pathPending) || agent.remainingDistance < 0.5f)
         {
             wanderTimer = 0f;
-            Vector3 destination = RandomNavSphere(transform.position, wanderRadius, -1);
+            Vector3 destination = RandomNavSphere(transform.position, wanderRadius, NavMesh.AllAreas);
             agent.isStopped = false;
             agent.SetDestination(destination);
         }
@@ -477,12 +477,12 @@ public class ShadowMonsterAICopy : MonoBehaviour
     }
 
     // ---------------- UTIL ----------------
-    public static Vector3 RandomNavSphere(Vector3 origin, float dist, int layermask)
+    public static Vector3 RandomNavSphere(Vector3 origin, float dist, int areaMask)
     {
         NavMeshHit hit;
         // Samples within the same radius as the offset. If nothing is found, origin itself is
         // returned, and wander treats that as a target at its own position.
-        if (NavMesh.SamplePosition(Random.insideUnitSphere * dist + origin, out hit, dist, layermask))
+        if (NavMesh.SamplePosition(Random.insideUnitSphere * dist + origin, out hit, dist, areaMask))
             return hit.position;
         return origin;
     }
