@@ -240,10 +240,7 @@ public class ShadowMonsterAICopy : MonoBehaviour
 
     private void StartFlee()
     {
-        Vector3 fleePoint;
-        bool found = FindValidFleePoint(out fleePoint);
-
-        if (found)
+        if (FindValidFleePoint(out Vector3 fleePoint))
         {
             currentState = State.Flee;
             agent.isStopped = false;
@@ -351,8 +348,7 @@ public class ShadowMonsterAICopy : MonoBehaviour
         // sight, and a miss also counts as no sight.
         if (Physics.Raycast(monsterEye, dir, out hit, distance, raycastMask))
         {
-            bool hitPlayer = hit.transform == player || hit.transform.IsChildOf(player);
-            return hitPlayer;
+            return hit.transform == player || hit.transform.IsChildOf(player);
         }
 
         return false;
@@ -398,8 +394,8 @@ public class ShadowMonsterAICopy : MonoBehaviour
             {
                 // A single angle per step is aimed straight away from the player, which also
                 // avoids dividing by zero.
-                float angle = anglesPerStep == 1 ? 0f : (float)i / (anglesPerStep - 1);
-                float signedAngle = Mathf.Lerp(-angleSpread, angleSpread, angle);
+                float t = anglesPerStep == 1 ? 0f : (float)i / (anglesPerStep - 1);
+                float signedAngle = Mathf.Lerp(-angleSpread, angleSpread, t);
 
                 Vector3 dir = Quaternion.Euler(0f, signedAngle, 0f) * fleeDirection;
 
