@@ -8,7 +8,7 @@ using UnityEngine.Rendering.Universal;
 
 /// <summary>
 /// The game's scene, built in code from the scripts in src/ as a Unity scene would hold them. The player
-/// starts at the origin facing +z (yaw 0); each job has its place in one direction (see the README's map).
+/// starts at the origin facing +z (yaw 0); each part of the game has its place in one direction (see the README's map).
 /// </summary>
 public static class GameScene
 {
@@ -61,7 +61,7 @@ public static class GameScene
         Obj("ScreenEffects", Vector3.zero).AddComponent<ScreenEffectManager>().playerCam = cameraObject;
         Effect<ChromaticAberrationSource>("Glitch", new Vector3(0, 1.75f, -6)).playOnAwake = true;
 
-        // ----- The monster's room, south (jobs 6, 18, 20) -----
+        // ----- The monster's room, south -----
         ShadowMonsterAI monster = Monster<ShadowMonsterAI>("ShadowMonster", new Vector3(0, 0, -48), player.transform);
         NeonLightFlicker[] lights =
         {
@@ -89,12 +89,12 @@ public static class GameScene
         game.menuScreen.SetActive(false);
         game.monster = monster.gameObject;
 
-        // ----- Collectibles, east (job 5) -----
+        // ----- Collectibles, east -----
         game.collectiblesNbr = 2;
         for (int i = 1; i <= game.collectiblesNbr; i++)
             Box("Collectible " + i, new Vector3(5 * i, 1, 0), Vector3.one, true).AddComponent<Collectible>();
 
-        // ----- Intro cinematic, from the start (job 12) -----
+        // ----- Intro cinematic, from the start -----
         var intro = Obj("IntroCinematic", Vector3.zero).AddComponent<IntroCinematic>();
         intro.lightSource = Obj("IntroLight", new Vector3(0, 4, 0));
         intro.lightSource.AddComponent<Light>();
@@ -109,7 +109,7 @@ public static class GameScene
         intro.goodLuckSource = Source(Obj("Radio", new Vector3(1, 1, 1)), "good_luck", 2f);
         intro.elevatorSource = Source(intro.elevator, "lift_hum", 8f);
 
-        // ----- Lift cinematic, north-east (job 13) -----
+        // ----- Lift cinematic, north-east -----
         var liftScene = Box("LiftTrigger", new Vector3(4.24f, 1.5f, 4.24f), new Vector3(2, 3, 2), true).AddComponent<AutoDoorCinematic>();
         liftScene.voiceClips = Clips("lift_voice", 1, 2f);
         liftScene.elevator = Box("Lift", new Vector3(8, 0.1f, 8), new Vector3(3, 0.2f, 3));
@@ -117,14 +117,14 @@ public static class GameScene
         liftScene.voiceSource = Source(liftScene.gameObject);
         liftScene.elevatorSource = Source(liftScene.elevator, "lift_hum", 8f);
 
-        // ----- Falling prop, south-east (job 14) -----
+        // ----- Falling prop, south-east -----
         var fallingScare = Box("PropScareTrigger", new Vector3(4.24f, 1.5f, -4.24f), new Vector3(2, 3, 2), true).AddComponent<FallingPropJumpscare>();
         fallingScare.scareAudioSource = Source(fallingScare.gameObject, "scare_sting", 2f);
         fallingScare.propRB = Prop("FallingLamp", new Vector3(6, 4, -6));
         fallingScare.objectAudioSource = fallingScare.propRB.GetComponent<AudioSource>();
         (fallingScare.impactShakeSource, fallingScare.loopShakeSource, fallingScare.loopBlurSource) = ScareEffects("Lamp", fallingScare.transform.position, fallingScare.propRB.position);
 
-        // ----- Monster spawn, south-west (jobs 15, 21) -----
+        // ----- Monster spawn, south-west -----
         var spawnScare = Box("SpawnScareTrigger", new Vector3(-4.24f, 1.5f, -4.24f), new Vector3(2, 3, 2), true).AddComponent<MonsterSpawnTrigger>();
         spawnScare.scareAudioSource = Source(spawnScare.gameObject, "scare_sting", 2f);
         spawnScare.propRB = Prop("FallingShelf", new Vector3(-6, 4, -6));
@@ -134,7 +134,7 @@ public static class GameScene
         spawnScare.monster = Monster<ShadowMonsterAICopy>("ListeningMonster", Vector3.zero, player.transform).gameObject;
         Engine.MakePrefab(spawnScare.monster);
 
-        // ----- Mimic, on the way south (job 16) -----
+        // ----- Mimic, on the way south -----
         var mimicScare = Box("MimicTrigger", new Vector3(0, 1.5f, -12), new Vector3(6, 3, 1), true).AddComponent<MimicJumpscare>();
         mimicScare.movingGO = Obj("MimicRig", new Vector3(-7, 0, -16));
         mimicScare.mimicModel = Obj("MimicModel", new Vector3(-7, 0, -16), mimicScare.movingGO.transform);
@@ -144,7 +144,7 @@ public static class GameScene
         mimicScare.objectAudioSource = Source(mimicScare.movingGO, "mimic_scuttle", 3f);
         mimicScare.screamAudioSource = Source(mimicScare.gameObject, "mimic_scream", 2f);
 
-        // ----- Gravity-gun props, north (jobs 4, 9, 10) -----
+        // ----- Gravity-gun props, north -----
         Grabbable(Obj("Crate", new Vector3(0, 0.3f, 4)), 0.6f);
         GameObject vase = Box("Vase", new Vector3(0, 0.6f, 10), new Vector3(0.8f, 1.2f, 0.8f));
         GameObject broken = Obj("VaseBroken", Vector3.zero);
@@ -155,7 +155,7 @@ public static class GameScene
         Engine.MakePrefab(broken);
         vase.AddComponent<BreakableProp>().brokenVersion = broken;
 
-        // ----- Fuse and door, west (job 7) -----
+        // ----- Fuse and door, west -----
         Grabbable(Obj("Fuse", new Vector3(-4, 0.2f, 0)), 0.4f).AddComponent<Fuse>();
         Grabbable(Obj("SpareFuse", new Vector3(-4, 0.2f, 2)), 0.4f).AddComponent<Fuse>().fuseID = "SpareFuse";
         var fuseBox = Box("FuseBox", new Vector3(-10, 1, 0), new Vector3(1.5f, 2, 2), true).AddComponent<FuseBox>();
@@ -163,7 +163,7 @@ public static class GameScene
         fuseBox.pluggedFuse = Obj("PluggedFuse", new Vector3(-10, 1, 0), fuseBox.transform);
         fuseBox.pluggedFuse.SetActive(false);
 
-        // ----- Fuse2 and the lights, north-west (job 8) -----
+        // ----- Fuse2 and the lights, north-west -----
         Grabbable(Obj("Fuse2", new Vector3(-2.83f, 0.2f, 2.83f)), 0.4f).AddComponent<Fuse2>();
         var fuseBox2 = Box("FuseBox2", new Vector3(-6.36f, 0.75f, 6.36f), new Vector3(2, 1.5f, 2), true).AddComponent<FuseBox2>();
         fuseBox2.insertPoint = Obj("InsertPoint", new Vector3(-6.36f, 0.75f, 6.36f), fuseBox2.transform).transform;
@@ -173,11 +173,11 @@ public static class GameScene
         Obj("EmergencyLight", new Vector3(-6.36f, 3, 7), fuseBox2.reverseContainer.transform).AddComponent<Light>();
         chaseLights.lights = lights.Append(fuseNeon).ToArray();
 
-        // ----- Ladder, yaw 160 (job 2) -----
+        // ----- Ladder, yaw 160 -----
         Box("Ladder", new Vector3(1.37f, 3, -3.76f), new Vector3(1.5f, 6, 0.6f), true).AddComponent<Ladder>().player = movement;
         Box("Ladder Wall", new Vector3(1.37f, 3, -4.36f), new Vector3(1.5f, 6, 0.6f));
 
-        // ----- Distant creepy sounds (job 19) -----
+        // ----- Distant creepy sounds -----
         Obj("CreepySounds", Vector3.zero).AddComponent<RandomCreepySoundManager>().creepySounds = Clips("whisper", 2, 4f);
     }
 

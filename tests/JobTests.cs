@@ -5,11 +5,11 @@ using UnityEngine.AI;
 using UnityEngine.Rendering.Universal;
 using Xunit;
 
-/// <summary>One test a job of shared/JOBS.md, started as a player starts it, through the start command.</summary>
+/// <summary>One test a job the scripts offer, started as a player starts it, through the start command.</summary>
 public class JobTests : SceneTest
 {
     [Fact]
-    public void Job01_WalkSprintCrouchJumpLook()
+    public void WalkSprintCrouchJumpLook()
     {
         Run("look 90 0", "hold W 1");
         float walked = Player.position.x;
@@ -22,7 +22,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job02_ClimbingAndFlyingModes()
+    public void ClimbingAndFlyingModes()
     {
         Run("look 160 60", "hold W 2.5");
         var movement = Get<PlayerMovement>("Player");
@@ -36,14 +36,14 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job03_Footsteps()
+    public void Footsteps()
     {
         Assert.Contains("sound Player: step_", Run("hold W 1", "wait 1"));
         Assert.DoesNotContain("sound Player: step_", Run("wait 1"));
     }
 
     [Fact]
-    public void Job04_GravityGun()
+    public void GravityGun()
     {
         Assert.Contains("crosshair o", Run("look 0 -20", "click 1", "wait 0.5"));
         var crate = Get<Rigidbody>("Crate");
@@ -56,7 +56,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job05_CollectToWin()
+    public void CollectToWin()
     {
         string seen = Run("look 90 0", "hold W 2");
         Assert.Contains("sound GameController: collect", seen);
@@ -71,7 +71,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job06_DeathAndRestart()
+    public void DeathAndRestart()
     {
         Get<ShadowMonsterAI>("ShadowMonster").watchToFleeChance = 0f;
         Run("look 180 0", "hold W+LeftShift 9");
@@ -87,7 +87,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job07_FuseOpensADoor()
+    public void FuseOpensADoor()
     {
         string seen = Run("look -90 -20", "click 1", "hold W 2");
         Assert.Contains("log: Correct fuse inserted!", seen);
@@ -98,7 +98,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job08_FusePowersTheLights()
+    public void FusePowersTheLights()
     {
         Run("look -45 -20", "click 1", "hold W 2");
         Assert.DoesNotContain("sound FuseNeon", output.ToString()); // its light starts hidden, so it doesn't buzz yet
@@ -115,7 +115,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job09_BreakableProps()
+    public void BreakableProps()
     {
         string seen = Run("look 0 -20", "click 1", "look 0 20", "wait 0.5", "click 0", "wait 1");
         Assert.Contains("created VaseBroken(Clone)", seen);
@@ -128,14 +128,14 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job10_CollisionSounds()
+    public void CollisionSounds()
     {
         Run("look 0 -20", "click 1", "wait 0.5");
         Assert.Contains("sound Crate: crate_hit_", Run("click 1", "wait 1"));
     }
 
     [Fact]
-    public void Job11_ScreenEffects()
+    public void ScreenEffects()
     {
         var blur = Intensity<MotionBlur>();
         Assert.Equal(0f, blur.value);
@@ -150,7 +150,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job12_IntroCinematic()
+    public void IntroCinematic()
     {
         string seen = Run("wait 25");
         string[] steps = { "[5.00] sound IntroLightSwitch: light_on", "[5.00] shown IntroLight", "[8.00] sound IntroCinematic: intro_voice_1",
@@ -162,7 +162,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job13_LiftCinematic()
+    public void LiftCinematic()
     {
         string seen = Run("look 45 0", "hold W 1.5", "wait 9");
         Assert.Contains("sound LiftTrigger: lift_voice_1", seen);
@@ -172,7 +172,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job14_FallingPropScare()
+    public void FallingPropScare()
     {
         string seen = Run("look 135 0", "hold W 1.5", "wait 2");
         Assert.Contains("sound PropScareTrigger: scare_sting", seen);
@@ -184,7 +184,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job15_MonsterSpawnScare()
+    public void MonsterSpawnScare()
     {
         string seen = Run("look -135 0", "hold W 1.5");
         Assert.Contains("sound SpawnScareTrigger: scare_sting", seen);
@@ -194,7 +194,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job16_MimicScare()
+    public void MimicScare()
     {
         string seen = Run("look 180 0", "hold W 4", "wait 4");
         Assert.Contains("sound MimicTrigger: mimic_scream", seen);
@@ -204,7 +204,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job17_MimicLegsFollowMotion()
+    public void MimicLegsFollowMotion()
     {
         Get<Rigidbody>("Crawler").AddForce(new Vector3(2, 0, 0), ForceMode.VelocityChange);
         Run("wait 0.1");
@@ -215,7 +215,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job18_NeonFlicker()
+    public void NeonFlicker()
     {
         var light = Get<Light>("Neon 1");
         Until(() => output.ToString().Contains("sound Neon 1: neon_flicker_"), 31f);
@@ -225,7 +225,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job19_DistantCreepySounds()
+    public void DistantCreepySounds()
     {
         string seen = Run("wait 31");
         Assert.Contains("created CreepySound", seen);
@@ -234,7 +234,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job20_ShadowMonster()
+    public void ShadowMonster()
     {
         var monster = Get<ShadowMonsterAI>("ShadowMonster");
         Assert.Equal(ShadowMonsterAI.State.Wander, monster.currentState);
@@ -246,7 +246,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job21_ListeningMonster()
+    public void ListeningMonster()
     {
         string seen = Run("look -135 0", "hold W+LeftShift 3");
         Assert.True(seen.IndexOf("sound ListeningMonster(Clone): monster_notice") < seen.IndexOf("sound ListeningMonster(Clone): growl_"));
