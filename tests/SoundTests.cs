@@ -8,7 +8,6 @@ public class SoundTests : SceneTest
     [Fact]
     public void CreepySoundsStartBetweenMinAndMaxDistanceAtThePlayersHeight()
     {
-        Run("wait 1"); // until the camera stops shaking from the ramp-down sources at the start
         var sounds = new GameObject("Sounds").AddComponent<RandomCreepySoundManager>();
         sounds.creepySounds = new[] { new AudioClip("whisper", 0.5f) };
         sounds.minDelay = sounds.maxDelay = 0.05f;
